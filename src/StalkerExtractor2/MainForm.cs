@@ -63,6 +63,7 @@ namespace StalkerExtractor2
                 // The combo index is cast straight to StalkerDB.Type, so reordering the combo
                 // items changes which edition is loaded.
                 db = new StalkerDB(directoryTextBox.Text, (StalkerDB.Type)typeComboBox.SelectedIndex);
+                treeView.Nodes.Clear();
 
                 foreach (string file in db.GetFiles())
                 {

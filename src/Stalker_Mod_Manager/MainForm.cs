@@ -32,6 +32,13 @@ namespace Stalker_Mod_Manager {
             StretchComboBox(_dbTypeDropdown);
         }
 
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.Run(new MainForm());
+        }
+
         private void OnUpdate()
         {
             try {
@@ -156,8 +163,8 @@ namespace Stalker_Mod_Manager {
             // dbTypeDropdown
             // 
             _dbTypeDropdown.Items.Add(new DbType(StalkerDB.Type.CS, "Clear Sky"));
-            _dbTypeDropdown.Items.Add(new DbType(StalkerDB.Type.SoC_En, "English SoC"));
-            _dbTypeDropdown.Items.Add(new DbType(StalkerDB.Type.SoC_Ru, "Russian SoC"));
+            _dbTypeDropdown.Items.Add(new DbType(StalkerDB.Type.SoC_en, "English SoC"));
+            _dbTypeDropdown.Items.Add(new DbType(StalkerDB.Type.SoC_ru, "Russian SoC"));
             _dbTypeDropdown.Anchor = AnchorStyles.Left;
             _dbTypeDropdown.DropDownStyle = ComboBoxStyle.DropDownList;
             _dbTypeDropdown.Margin = new System.Windows.Forms.Padding(7, 0, 0, 7);

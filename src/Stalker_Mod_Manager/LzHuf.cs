@@ -10,6 +10,9 @@ namespace Stalker_Mod_Manager
         private const int N = 4096, F = 60, Threshold = 2;
         private const int NChar = 256 - Threshold + F, T = NChar * 2 - 1, R = T - 1, MaxFreq = 0x4000;
 
+        // How many values of a position's upper 6 bits have a code of 3, 4, ... 8 bits.
+        private static readonly int[] PositionCodeCounts = { 1, 3, 8, 12, 24, 16 };
+
         private readonly int[] freq = new int[T + 1], son = new int[T], parent = new int[T + NChar];
         private readonly byte[] input;
         private int bitPos;
@@ -100,11 +103,10 @@ namespace Stalker_Mod_Manager
         private int DecodePosition()
         {
             int code = Bits(8), upper = 0, first = 0;
-            int[] counts = { 1, 3, 8, 12, 24, 16 };
             for (int length = 3; ; length++)
             {
                 int span = 256 >> length;
-                int values = counts[length - 3];
+                int values = PositionCodeCounts[length - 3];
                 if (code < first + values * span)
                 {
                     upper += (code - first) / span;

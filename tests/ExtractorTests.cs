@@ -68,6 +68,9 @@ public class ExtractorTests : IDisposable
             var config = nodes[0];
             Assert.Equal(new[] { "ui", "system.ltx" }, config.Nodes.Cast<TreeNode>().Select(n => n.Text));
 
+            // An older, longer file in the way is replaced, not overwritten in part.
+            Directory.CreateDirectory(Path.Combine(output, "config"));
+            File.WriteAllText(Path.Combine(output, "config", "system.ltx"), SystemLtx + SystemLtx);
             Call(form, "Extract", output, config);
 
             Assert.Equal(SystemLtx, File.ReadAllText(Path.Combine(output, "config", "system.ltx")));
@@ -81,10 +84,15 @@ public class ExtractorTests : IDisposable
     {
         using (var form = LoadExtractorWindow("cs"))
         {
+            // The selection goes with the old tree, and so does the Extract button.
+            Field<TreeView>(form, "treeView").SelectedNode = Field<TreeView>(form, "treeView").Nodes[0];
+            Call(form, "treeView_AfterSelect", form, null);
+            Assert.True(Field<Button>(form, "extractButton").Enabled);
             Field<TextBox>(form, "directoryTextBox").Text = Data("outside");
             Call(form, "loadButton_Click", form, EventArgs.Empty);
             var nodes = Field<TreeView>(form, "treeView").Nodes;
             Assert.Equal(new[] { ".." }, nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.False(Field<Button>(form, "extractButton").Enabled);
 
             var inner = Path.Combine(output, "inner");
             Call(form, "Extract", inner, nodes[0]);

@@ -64,6 +64,7 @@ namespace StalkerExtractor2
                 // items changes which edition is loaded.
                 db = new StalkerDB(directoryTextBox.Text, (StalkerDB.Type)typeComboBox.SelectedIndex);
                 treeView.Nodes.Clear();
+                extractButton.Enabled = false;
 
                 foreach (string file in db.GetFiles())
                 {
@@ -94,7 +95,7 @@ namespace StalkerExtractor2
                     nodes.Add(node);
                 }
                 treeView.Sort();
-                Settings.Default.LastFolder = dataFolderBrowser.SelectedPath;
+                Settings.Default.LastFolder = directoryTextBox.Text;
             } catch (DirectoryNotFoundException ex) {
                 // Only a missing patches folder turns into a message; any other missing directory
                 // is rethrown.
@@ -128,28 +129,32 @@ namespace StalkerExtractor2
                     return;
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 Stream input = db.OpenRead(file);
-                Stream output;
+                Stream output = null;
                 
                 try {
-                    output = File.OpenWrite(path);
-                } catch (UnauthorizedAccessException) {
-                    // When the target cannot be opened, the data goes to a randomly named file in
-                    // the same folder.
-                    output = File.OpenWrite(Path.Combine(Path.GetDirectoryName(path), Path.GetRandomFileName()));
-                }
-
-                byte[] bytes = new byte[1024];
-                while (true)
-                {
                     try {
-                        int r = input.Read(bytes, 0, 1024);
-                        output.Write(bytes, 0, r);
-                        if (r < 1024)
-                        break;
-                    } catch (EndOfStreamException) {}
+                        output = File.Create(path);
+                    } catch (UnauthorizedAccessException) {
+                        // When the target cannot be opened, the data goes to a randomly named file in
+                        // the same folder.
+                        output = File.OpenWrite(Path.Combine(Path.GetDirectoryName(path), Path.GetRandomFileName()));
+                    }
+
+                    byte[] bytes = new byte[1024];
+                    while (true)
+                    {
+                        try {
+                            int r = input.Read(bytes, 0, 1024);
+                            if (r == 0)
+                                break;
+                            output.Write(bytes, 0, r);
+                        } catch (EndOfStreamException) { break; }
+                    }
+                } finally {
+                    input.Close();
+                    if (output != null)
+                        output.Close();
                 }
-                input.Close();
-                output.Close();
                 return;
             }
             foreach (TreeNode child in node.Nodes)

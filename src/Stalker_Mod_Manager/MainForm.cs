@@ -49,8 +49,9 @@ namespace Stalker_Mod_Manager {
                 {
                     _db = new StalkerDB(newPath, selectedType.Code);
                 }
-            } catch (Exception) {
+            } catch (Exception e) {
                 _db = null;
+                MessageBox.Show(e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             _fileView.BeginUpdate();

@@ -42,7 +42,9 @@ namespace Stalker_Mod_Manager
                         // The whole entry is buffered; checked throws OverflowException for
                         // entries larger than int.MaxValue bytes.
                         var buf = new byte[checked((int)stream.Length)];
-                        var read = stream.Read(buf, 0, buf.Length);
+                        int read = 0, r;
+                        while (read < buf.Length && (r = stream.Read(buf, read, buf.Length - read)) > 0)
+                            read += r;
                         outStream.Write(buf, 0, read);
                     }
                 }

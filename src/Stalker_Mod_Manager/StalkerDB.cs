@@ -49,13 +49,14 @@ namespace Stalker_Mod_Manager
             Entry entry;
             if (!entries.TryGetValue(name, out entry))
                 throw new FileNotFoundException("The archives hold no file '" + name + "'.", name);
-            var data = new byte[entry.SizeCompressed];
-            using (var file = File.OpenRead(entry.Archive))
+            byte[] data;
+            using (var reader = new BinaryReader(File.OpenRead(entry.Archive)))
             {
-                file.Position = entry.Offset;
-                if (file.Read(data, 0, data.Length) != data.Length)
-                    throw new EndOfStreamException("The data of '" + name + "' is cut short.");
+                reader.BaseStream.Position = entry.Offset;
+                data = reader.ReadBytes((int)entry.SizeCompressed);
             }
+            if (data.Length != entry.SizeCompressed)
+                throw new EndOfStreamException("The data of '" + name + "' is cut short.");
             if (entry.SizeReal == entry.SizeCompressed)
                 return new MemoryStream(data, false);
             var real = new byte[entry.SizeReal];

@@ -144,7 +144,7 @@ namespace StalkerExtractor2
                     while (true)
                     {
                         try {
-                            int r = input.Read(bytes, 0, 1024);
+                            int r = input.Read(bytes, 0, bytes.Length);
                             if (r == 0)
                                 break;
                             output.Write(bytes, 0, r);
@@ -179,16 +179,16 @@ namespace StalkerExtractor2
         {
             public int Compare(Object a, Object b) 
             {
-                TreeNode tree = (TreeNode) a;
-                TreeNode tree2 = (TreeNode) b;
+                TreeNode nodeA = (TreeNode) a;
+                TreeNode nodeB = (TreeNode) b;
 
                 // Nodes with children sort first, then by text.
-                if (((TreeNode)a).Nodes.Count == 0 && ((TreeNode)b).Nodes.Count > 0)
+                if (nodeA.Nodes.Count == 0 && nodeB.Nodes.Count > 0)
                     return 1;
-                if (((TreeNode)a).Nodes.Count > 0 && ((TreeNode)b).Nodes.Count == 0)
+                if (nodeA.Nodes.Count > 0 && nodeB.Nodes.Count == 0)
                     return -1;
 
-                return tree.Text.CompareTo(tree2.Text);
+                return nodeA.Text.CompareTo(nodeB.Text);
             }
         }
         

@@ -63,9 +63,9 @@ namespace Stalker_Mod_Manager {
 
                 if (filter.Length == 0)
                 { 
-                    foreach(var match in _db.GetFiles())
+                    foreach(var file in _db.GetFiles())
                     {
-                        _fileView.Items.Add(match);
+                        _fileView.Items.Add(file);
                     }
                 }
                 else
@@ -100,7 +100,7 @@ namespace Stalker_Mod_Manager {
             _updateButton.Enabled = Directory.Exists(_databasePath.Text);
         }
 
-        private void OnOutputPathChanged()
+        private void UpdateExtractButton()
         {
             _extractButton.Enabled = Directory.Exists(_outputPath.Text) && (0 < _fileView.SelectedItems.Count);
         }
@@ -186,7 +186,7 @@ namespace Stalker_Mod_Manager {
             _fileView.Margin = new System.Windows.Forms.Padding(0);
             _fileView.SelectionMode = System.Windows.Forms.SelectionMode.MultiExtended;
             _fileView.Sorted = false;
-            _fileView.SelectedValueChanged += (sender, e) => OnOutputPathChanged();
+            _fileView.SelectedValueChanged += (sender, e) => UpdateExtractButton();
             // 
             // filter
             // 
@@ -202,7 +202,7 @@ namespace Stalker_Mod_Manager {
             // 
             // filterPanel
             // 
-            _filterPanel.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
+            _filterPanel.Anchor = (AnchorStyles.Left | AnchorStyles.Right);
             _filterPanel.ColumnStyles.Add(new ColumnStyle());
             _filterPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 1F));
             _filterPanel.RowStyles.Add(new System.Windows.Forms.RowStyle());
@@ -224,7 +224,7 @@ namespace Stalker_Mod_Manager {
             _outputPath.AutoCompleteSource = System.Windows.Forms.AutoCompleteSource.FileSystemDirectories;
             _outputPath.AutoCompleteMode = System.Windows.Forms.AutoCompleteMode.SuggestAppend;
             _outputPath.Margin = new System.Windows.Forms.Padding(0, 0, 0, 7);
-            _outputPath.TextChanged += (sender, e) => OnOutputPathChanged();
+            _outputPath.TextChanged += (sender, e) => UpdateExtractButton();
             // 
             // parameterPanel
             // 

@@ -111,7 +111,7 @@ namespace Stalker_Mod_Manager
                 case "cs":     type = StalkerDB.Type.CS; break;
                 case "soc_en": type = StalkerDB.Type.SoC_en; break;
                 case "soc_ru": type = StalkerDB.Type.SoC_ru; break;
-                default:       throw new ArgumentException("Invalid database type '" + Convert.ToString(dbType) + "'.");
+                default:       throw new ArgumentException("Invalid database type '" + dbType + "'.");
             }
         
             FileExtractor.Extract(new StalkerDB(dbPath, type), filePath, outPath);

@@ -72,8 +72,7 @@ namespace Stalker_Mod_Manager {
                 {
                     foreach (var file in _db.GetFiles())
                     {
-                        var name = file.ToUpper();
-                        if (name.Contains(filter))
+                        if (file.ToUpper().Contains(filter))
                         {
                             _fileView.Items.Add(file);
                         }

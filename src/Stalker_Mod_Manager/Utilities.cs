@@ -34,8 +34,7 @@ namespace Stalker_Mod_Manager
                     // shows an error.
                     if (!IsInsideFolder(outputDir, outputFile))
                         throw new IOException("The file '" + file + "' lies outside the output folder.");
-                    var dir = Path.GetDirectoryName(outputFile);
-                    Directory.CreateDirectory(dir);
+                    Directory.CreateDirectory(Path.GetDirectoryName(outputFile));
                     // File.Create overwrites any existing file.
                     using (var outStream = File.Create(outputFile))
                     {
